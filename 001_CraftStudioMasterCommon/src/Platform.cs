@@ -1,0 +1,9 @@
+namespace CraftStudioMasterCommon
+{
+	public enum Platform
+	{
+		Windows,
+		Linux,
+		OSX
+	}
+}

@@ -1,0 +1,11 @@
+namespace CraftStudioMasterCommon
+{
+	public enum RosterEntryStatus
+	{
+		Confirmed,
+
+		Unconfirmed,
+
+		Blocked
+	}
+}

@@ -1,0 +1,9 @@
+namespace CraftStudioMasterCommon
+{
+	public enum RosterEntryType
+	{
+		Friend,
+
+		GroupChat
+	}
+}

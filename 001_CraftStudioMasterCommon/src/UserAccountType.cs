@@ -1,0 +1,21 @@
+namespace CraftStudioMasterCommon
+{
+	public enum UserAccountType : byte
+	{
+		None,
+		
+		Basic,
+		
+		Premium,
+		
+		Funder,
+		
+		Supporter,
+		
+		ExtraSupporter,
+		
+		MasterOfAwesomeness,
+
+		PremiumFreeWeekEnd
+	}
+}

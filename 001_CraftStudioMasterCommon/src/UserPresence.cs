@@ -1,0 +1,11 @@
+namespace CraftStudioMasterCommon
+{
+	public enum UserPresence
+	{
+		Offline,
+
+		Online,
+
+		Count
+	}
+}
