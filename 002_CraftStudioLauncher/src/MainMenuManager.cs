@@ -6,10 +6,9 @@ using System.Diagnostics;
 using System.Threading;
 using System.Reflection;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Audio;
 using NuclearWinter.UI;
+using Group = NuclearWinter.UI.Group;
 using Lidgren.Network;
 using Ionic.Zip;
 using CraftStudioMasterCommon;
@@ -234,7 +233,7 @@ namespace CraftStudioLauncher
 			if (Game.Authentication.Username != mUsernameEditBox.Text)
 			{
 				Game.Authentication.Username = mUsernameEditBox.Text;
-				Game.Authentication.AccountType = UserAccountType.Guest;
+				Game.Authentication.AccountType = UserAccountType.None;
 			}
 			Game.Authentication.Password = mPasswordEditBox.Text;
 			if (Game.Authentication.RememberMe)
@@ -348,7 +347,7 @@ namespace CraftStudioLauncher
 
 		private void DoLauncherUpdate()
 		{
-			DownloadFile(string.Format("http://studio-host.example/files/{0}/CraftStudio.{1}", Platform.MacOSX.ToString(), "pkg"), Strings.StatusDownloadingLauncherUpdate, OnLaucherUpdateDownloadCompleted, OnLauncherUpdateDownloadFailed);
+			DownloadFile(string.Format("http://studio-host.example/files/{0}/CraftStudio.{1}", Platform.OSX.ToString(), "pkg"), Strings.StatusDownloadingLauncherUpdate, OnLaucherUpdateDownloadCompleted, OnLauncherUpdateDownloadFailed);
 		}
 
 		private void OnLaucherUpdateDownloadCompleted(string _strFilepath)
@@ -375,12 +374,12 @@ namespace CraftStudioLauncher
 		{
 			if (mstrLatestClientVersion != mstrLocalClientVersion)
 			{
-				DownloadFile("http://studio-host.example/files/" + Platform.MacOSX.ToString() + "/CraftStudioClient/CraftStudioClient" + mstrLatestClientVersion + ".zip", Strings.StatusUpdatingClient, OnClientUpdateDownloadCompleted, OnClientUpdateFailed);
+				DownloadFile("http://studio-host.example/files/" + Platform.OSX.ToString() + "/CraftStudioClient/CraftStudioClient" + mstrLatestClientVersion + ".zip", Strings.StatusUpdatingClient, OnClientUpdateDownloadCompleted, OnClientUpdateFailed);
 				return;
 			}
 			if (mstrLatestRuntimeVersion != mstrLocalRuntimeVersion)
 			{
-				DownloadFile("http://studio-host.example/files/" + Platform.MacOSX.ToString() + "/CraftStudioRuntime/CraftStudioRuntime" + mstrLatestRuntimeVersion + ".zip", Strings.StatusUpdatingRuntime, OnRuntimeUpdateDownloadCompleted, OnRuntimeUpdateFailed);
+				DownloadFile("http://studio-host.example/files/" + Platform.OSX.ToString() + "/CraftStudioRuntime/CraftStudioRuntime" + mstrLatestRuntimeVersion + ".zip", Strings.StatusUpdatingRuntime, OnRuntimeUpdateDownloadCompleted, OnRuntimeUpdateFailed);
 				return;
 			}
 			if (mstrLatestServerVersion != mstrLocalServerVersion)
