@@ -42,6 +42,7 @@ namespace CraftStudioMasterCommon
 						{
 							iReadSize += i;
 						}
+						pictureResponse.Close();	// frees the connection for the next picture
 
 						using( MemoryStream pictureStream = new MemoryStream( pictureData ) )
 						{
