@@ -100,17 +100,14 @@ namespace NuclearWinter.UI
 
 	public abstract class Widget
 	{
-		public readonly Screen Screen;
-
 		public readonly WF.Control Control;	// none for a plain group, whose children stand in its parent's control
 
 		public AnchoredRect AnchoredRect = AnchoredRect.CreateFull( 0, 0, 0, 0 );
 
 		internal bool Expand;
 
-		protected Widget( Screen _screen, WF.Control _control )
+		protected Widget( WF.Control _control )
 		{
-			Screen = _screen;
 			Control = _control;
 		}
 
@@ -159,11 +156,11 @@ namespace NuclearWinter.UI
 		private WF.Control mHost;
 		private SD.Rectangle mBounds;
 
-		public Group( Screen _screen ) : this( _screen, null )
+		public Group( Screen _screen ) : this( (WF.Control)null )
 		{
 		}
 
-		internal Group( Screen _screen, WF.Control _control ) : base( _screen, _control )
+		internal Group( WF.Control _control ) : base( _control )
 		{
 		}
 
@@ -255,7 +252,7 @@ namespace NuclearWinter.UI
 
 	public class Panel : Group
 	{
-		public Panel( Screen _screen, Texture2D _texture, int _iCornerSize ) : base( _screen, new WF.Panel { BackgroundImage = _texture == null ? null : _texture.Image, BackgroundImageLayout = WF.ImageLayout.Stretch, BorderStyle = WF.BorderStyle.FixedSingle } )
+		public Panel( Screen _screen, Texture2D _texture, int _iCornerSize ) : base( new WF.Panel { BackgroundImage = _texture == null ? null : _texture.Image, BackgroundImageLayout = WF.ImageLayout.Stretch, BorderStyle = WF.BorderStyle.FixedSingle } )
 		{
 		}
 	}
@@ -265,7 +262,7 @@ namespace NuclearWinter.UI
 		private readonly WF.PictureBox mPictureBox;
 		private Texture2D mTexture;
 
-		public Image( Screen _screen, Texture2D _texture ) : base( _screen, new WF.PictureBox() )
+		public Image( Screen _screen, Texture2D _texture ) : base( new WF.PictureBox() )
 		{
 			mPictureBox = (WF.PictureBox)Control;
 			Texture = _texture;
@@ -316,7 +313,7 @@ namespace NuclearWinter.UI
 	{
 		public Action< Label > ClickHandler;
 
-		public Label( Screen _screen, string _strText, Anchor _anchor, Color _color ) : base( _screen, new WF.Label { TextAlign = SD.ContentAlignment.MiddleCenter, AutoSize = false } )
+		public Label( Screen _screen, string _strText, Anchor _anchor, Color _color ) : base( new WF.Label { TextAlign = SD.ContentAlignment.MiddleCenter, AutoSize = false } )
 		{
 			Text = _strText;
 			Color = _color;
@@ -357,7 +354,7 @@ namespace NuclearWinter.UI
 	{
 		public Action< Button > ClickHandler;
 
-		public Button( Screen _screen, string _strText ) : base( _screen, new WF.Button { Text = _strText } )
+		public Button( Screen _screen, string _strText ) : base( new WF.Button { Text = _strText } )
 		{
 			Control.Click += ( _sender, _args ) => { if( ClickHandler != null ) ClickHandler( this ); };
 		}
@@ -371,7 +368,7 @@ namespace NuclearWinter.UI
 
 		private readonly WF.CheckBox mCheckBox;
 
-		public CheckBox( Screen _screen, string _strText ) : base( _screen, new WF.CheckBox { Text = _strText } )
+		public CheckBox( Screen _screen, string _strText ) : base( new WF.CheckBox { Text = _strText } )
 		{
 			mCheckBox = (WF.CheckBox)Control;
 			mCheckBox.CheckedChanged += ( _sender, _args ) => { if( ChangeHandler != null ) ChangeHandler( this, CheckState ); };
@@ -394,7 +391,7 @@ namespace NuclearWinter.UI
 		private readonly WF.TextBox mTextBox;
 		private readonly WF.Label mPlaceholderLabel = new WF.Label { ForeColor = SD.Color.Gray, AutoSize = true, Location = new SD.Point( 2, 2 ) };
 
-		public EditBox( Screen _screen, string _strText ) : base( _screen, new WF.TextBox { Text = _strText } )
+		public EditBox( Screen _screen, string _strText ) : base( new WF.TextBox { Text = _strText } )
 		{
 			mTextBox = (WF.TextBox)Control;
 			mTextBox.Controls.Add( mPlaceholderLabel );
@@ -462,7 +459,7 @@ namespace NuclearWinter.UI
 		{
 			Style = _style;
 			Host = _host;
-			Root = new Group( this, new WF.Panel() );
+			Root = new Group( new WF.Panel() );
 			Root.Attach( _host );
 			Root.Place( _host.ClientRectangle );
 			_host.Resize += ( _sender, _args ) => Root.Place( _host.ClientRectangle );
