@@ -274,7 +274,7 @@ namespace NuclearWinter.UI
 			set
 			{
 				mTexture = value;
-				OnWindowThread( () => mPictureBox.Image = value.Image );
+				OnWindowThread( () => mPictureBox.Image = mTexture.Image );	// the latest, where a texture set meanwhile was disposed
 			}
 		}
 

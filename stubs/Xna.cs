@@ -114,7 +114,7 @@ namespace Microsoft.Xna.Framework.Graphics
 	{
 	}
 
-	public class Texture2D
+	public class Texture2D : IDisposable
 	{
 		public readonly System.Drawing.Image Image;
 
@@ -126,6 +126,11 @@ namespace Microsoft.Xna.Framework.Graphics
 		public static Texture2D FromStream( GraphicsDevice _graphicsDevice, Stream _stream )
 		{
 			return new Texture2D( new System.Drawing.Bitmap( _stream ) );
+		}
+
+		public void Dispose()
+		{
+			Image.Dispose();
 		}
 	}
 }

@@ -200,6 +200,16 @@ public class LauncherTests : IDisposable
 		};
 	}
 
+	private static void InstallPart(string _strName)
+	{
+		foreach (var _file in Part(_strName))
+		{
+			string _strPath = Path.Combine(DataPath, _strName, _file.Key);
+			Directory.CreateDirectory(Path.GetDirectoryName(_strPath));
+			File.WriteAllBytes(_strPath, _file.Value);
+		}
+	}
+
 	private static void LogInUntilTheLauncherCloses()
 	{
 		RunLauncher(_form =>
@@ -234,17 +244,41 @@ public class LauncherTests : IDisposable
 	}
 
 	[Fact]
+	public void AServerUpdateThatFailsSaysSoAndKeepsTheServersProjects()
+	{
+		foreach (string _strName in new[] { "Client", "Runtime" }) InstallPart(_strName);
+		Directory.CreateDirectory(Path.Combine(DataPath, "Server", "Projects", "Demo"));
+		string _strZip = Path.Combine(WebRoot, "files", "CraftStudioServer", $"CraftStudioServer{Version}.zip");
+		Directory.CreateDirectory(Path.GetDirectoryName(_strZip));
+		using (var _zip = new ZipFile())
+		{
+			_zip.AddEntry("AnotherFolder/CraftStudioServer.exe", Part("Server")["CraftStudioServer.exe"]);	// not the folder that the launcher moves in
+			_zip.Save(_strZip);
+		}
+		StartMaster(Version, Version, Version, "alice:secret");
+
+		var _messages = new List<string>();
+		RunLauncher(_form =>
+		{
+			var _messageBox = Application.OpenForms.Cast<Form>().FirstOrDefault(_f => _f != _form);
+			if (_messageBox != null)
+			{
+				_messages.Add(_messageBox.Text);
+				_messageBox.Close();
+				File.WriteAllText(_strZip, "not a zip");	// then a corrupt archive
+			}
+			else if (_messages.Count == 2) _form.Close();
+			Click(_form, "Log in");
+			Click(_form, "Download update");
+		});
+		Assert.Equal("Could not update the server, Could not update the server", string.Join(", ", _messages));
+		Assert.True(Directory.Exists(Path.Combine(DataPath, "Server", "Projects", "Demo")));
+	}
+
+	[Fact]
 	public void WithNothingNewerLogInStoresTheCredentialsAndLaunchesTheClientAtOnce()
 	{
-		foreach (string _strName in new[] { "Client", "Runtime", "Server" })
-		{
-			foreach (var _file in Part(_strName))
-			{
-				string _strPath = Path.Combine(DataPath, _strName, _file.Key);
-				Directory.CreateDirectory(Path.GetDirectoryName(_strPath));
-				File.WriteAllBytes(_strPath, _file.Value);
-			}
-		}
+		foreach (string _strName in new[] { "Client", "Runtime", "Server" }) InstallPart(_strName);
 		StartMaster(Version, Version, Version, "alice:secret");
 
 		LogInUntilTheLauncherCloses();

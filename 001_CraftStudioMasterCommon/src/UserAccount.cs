@@ -31,18 +31,15 @@ namespace CraftStudioMasterCommon
 
 			pictureRequest.BeginGetResponse( delegate( IAsyncResult _result )
 				{
+					byte[] pictureData = null;
 					try
 					{
-						WebResponse pictureResponse = pictureRequest.EndGetResponse( _result );
-
-						byte[] pictureData = new byte[ pictureResponse.ContentLength ];
-						int iReadSize = 0;
-						int i;
-						while( ( i = pictureResponse.GetResponseStream().Read( pictureData, iReadSize, pictureData.Length - iReadSize ) ) > 0 )
+						using( WebResponse pictureResponse = pictureRequest.EndGetResponse( _result ) )	// frees the connection for the next picture
 						{
-							iReadSize += i;
+							MemoryStream responseStream = new MemoryStream();
+							pictureResponse.GetResponseStream().CopyTo( responseStream );	// its length may be unknown (-1)
+							pictureData = responseStream.ToArray();
 						}
-						pictureResponse.Close();	// frees the connection for the next picture
 
 						using( MemoryStream pictureStream = new MemoryStream( pictureData ) )
 						{
@@ -51,7 +48,7 @@ namespace CraftStudioMasterCommon
 					}
 					catch
 					{
-						_callback( null );
+						if( pictureData == null )	_callback( null );	// not again where the callback itself threw
 					}
 			}, null );
 		}

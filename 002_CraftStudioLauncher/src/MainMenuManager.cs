@@ -189,7 +189,12 @@ namespace CraftStudioLauncher
 
 		private void UpdateUserPicture()
 		{
+			Texture2D _previousPicture = mUserPictureImage.Texture;
 			mUserPictureImage.Texture = mDefaultUserPicture;
+			if (_previousPicture != mDefaultUserPicture)
+			{
+				_previousPicture.Dispose();
+			}
 			UserAccount.GetPicture(mUsernameEditBox.Text, _buffer =>
 				{
 					if (_buffer != null)
@@ -339,7 +344,14 @@ namespace CraftStudioLauncher
 						_errorCallback(_e.Error);
 						return;
 					}
-					_completeCallback(_strTmpFilename);
+					try
+					{
+						_completeCallback(_strTmpFilename);
+					}
+					catch (Exception _error)
+					{
+						_errorCallback(_error);	// a corrupt archive, or a move or delete that failed
+					}
 				};
 			mWebClient.DownloadFileAsync(new Uri(_strUri), _strTmpFilename);
 			mConnectionStatusLabel.Text = _strStatusLabel;
@@ -513,17 +525,23 @@ namespace CraftStudioLauncher
 			try
 			{
 				EnsureDirectoryIsDeleted(Game.ServerPath);
+				Directory.Move(Path.Combine(_strTempFolder, "CraftStudioServer" + mstrLatestServerVersion), Game.ServerPath);
+				//
+				Directory.Delete(_strTempFolder);
+				File.Delete(_strFilepath);
+				Directory.Delete(Path.GetDirectoryName(_strFilepath));
 			}
 			catch (Exception _e)
 			{
+				// move projects back to Server directory, so that they aren't left in Temp
+				if (_strTempPath != null)
+				{
+					Directory.CreateDirectory(Game.ServerPath);
+					Directory.Move(_strTempPath, _strProjectsPath);
+				}
 				OnServerUpdateFailed(_e);
 				return;
 			}
-			Directory.Move(Path.Combine(_strTempFolder, "CraftStudioServer" + mstrLatestServerVersion), Game.ServerPath);
-			//
-			Directory.Delete(_strTempFolder);
-			File.Delete(_strFilepath);
-			Directory.Delete(Path.GetDirectoryName(_strFilepath));
 			//
 			// move projects back to Server directory
 			if (_strTempPath != null)
