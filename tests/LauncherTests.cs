@@ -268,8 +268,11 @@ public class LauncherTests : IDisposable
 				File.WriteAllText(_strZip, "not a zip");	// then a corrupt archive
 			}
 			else if (_messages.Count == 2) _form.Close();
-			Click(_form, "Log in");
-			Click(_form, "Download update");
+			else
+			{
+				Click(_form, "Log in");
+				Click(_form, "Download update");
+			}
 		});
 		Assert.Equal("Could not update the server, Could not update the server", string.Join(", ", _messages));
 		Assert.True(Directory.Exists(Path.Combine(DataPath, "Server", "Projects", "Demo")));
