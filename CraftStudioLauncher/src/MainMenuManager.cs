@@ -318,7 +318,7 @@ namespace CraftStudioLauncher
 						break;
 				}
 			};
-			mMasterClient.Connect(Game.Authentication.Username, Game.Authentication.Password, "studio-host.example", 4231);
+			mMasterClient.Connect(Game.Authentication.Username, Game.Authentication.Password, "studio-host.example", Network.MasterPort);
 		}
 
 		private void DownloadFile(string _strUri, string _strStatusLabel, Action<string /* temp filepath */> _completeCallback, Action<Exception> _errorCallback)
@@ -359,10 +359,10 @@ namespace CraftStudioLauncher
 
 		private void DoLauncherUpdate()
 		{
-			DownloadFile(string.Format("http://studio-host.example/files/{0}/CraftStudio.{1}", Platform.OSX.ToString(), "pkg"), Strings.StatusDownloadingLauncherUpdate, OnLaucherUpdateDownloadCompleted, OnLauncherUpdateDownloadFailed);
+			DownloadFile(string.Format("http://studio-host.example/files/{0}/CraftStudio.{1}", Platform.OSX.ToString(), "pkg"), Strings.StatusDownloadingLauncherUpdate, OnLauncherUpdateDownloadCompleted, OnLauncherUpdateDownloadFailed);
 		}
 
-		private void OnLaucherUpdateDownloadCompleted(string _strFilepath)
+		private void OnLauncherUpdateDownloadCompleted(string _strFilepath)
 		{
 			try
 			{
@@ -625,14 +625,14 @@ namespace CraftStudioLauncher
 			//
 			try
 			{
-				string _clientPath = Path.Combine(Game.ClientPath, "CraftStudioClient.app", "Contents", "MacOS", "CraftStudioClient");
-				Syscall.chmod(_clientPath, Mono.Unix.Native.FilePermissions.S_IRUSR | Mono.Unix.Native.FilePermissions.S_IWUSR | Mono.Unix.Native.FilePermissions.S_IXUSR | Mono.Unix.Native.FilePermissions.S_IRGRP | Mono.Unix.Native.FilePermissions.S_IROTH);	// chmod 744
+				string _strClientPath = Path.Combine(Game.ClientPath, "CraftStudioClient.app", "Contents", "MacOS", "CraftStudioClient");
+				Syscall.chmod(_strClientPath, Mono.Unix.Native.FilePermissions.S_IRUSR | Mono.Unix.Native.FilePermissions.S_IWUSR | Mono.Unix.Native.FilePermissions.S_IXUSR | Mono.Unix.Native.FilePermissions.S_IRGRP | Mono.Unix.Native.FilePermissions.S_IROTH);	// chmod 744
 				
-				string _serverPath = Path.Combine(Game.ClientPath, "CraftStudioServerManager.app", "Contents", "MacOS", "CraftStudioServerManager");
-				Syscall.chmod(_serverPath, Mono.Unix.Native.FilePermissions.S_IRUSR | Mono.Unix.Native.FilePermissions.S_IWUSR | Mono.Unix.Native.FilePermissions.S_IXUSR | Mono.Unix.Native.FilePermissions.S_IRGRP | Mono.Unix.Native.FilePermissions.S_IROTH);	// chmod 744
+				string _strServerManagerPath = Path.Combine(Game.ClientPath, "CraftStudioServerManager.app", "Contents", "MacOS", "CraftStudioServerManager");
+				Syscall.chmod(_strServerManagerPath, Mono.Unix.Native.FilePermissions.S_IRUSR | Mono.Unix.Native.FilePermissions.S_IWUSR | Mono.Unix.Native.FilePermissions.S_IXUSR | Mono.Unix.Native.FilePermissions.S_IRGRP | Mono.Unix.Native.FilePermissions.S_IROTH);	// chmod 744
 				
-				string _runtimePath = Path.Combine(Game.RuntimePath, "CraftStudioRuntime.app", "Contents", "MacOS", "CraftStudioRuntime");
-				Syscall.chmod(_runtimePath, Mono.Unix.Native.FilePermissions.S_IRUSR | Mono.Unix.Native.FilePermissions.S_IWUSR | Mono.Unix.Native.FilePermissions.S_IXUSR | Mono.Unix.Native.FilePermissions.S_IRGRP | Mono.Unix.Native.FilePermissions.S_IROTH);	// chmod 744
+				string _strRuntimePath = Path.Combine(Game.RuntimePath, "CraftStudioRuntime.app", "Contents", "MacOS", "CraftStudioRuntime");
+				Syscall.chmod(_strRuntimePath, Mono.Unix.Native.FilePermissions.S_IRUSR | Mono.Unix.Native.FilePermissions.S_IWUSR | Mono.Unix.Native.FilePermissions.S_IXUSR | Mono.Unix.Native.FilePermissions.S_IRGRP | Mono.Unix.Native.FilePermissions.S_IROTH);	// chmod 744
 				
 				string _strCraftStudioServerPath = Path.Combine(Game.ServerPath, "CraftStudioServer.exe");
 				Syscall.chmod(_strCraftStudioServerPath, Mono.Unix.Native.FilePermissions.S_IRUSR | Mono.Unix.Native.FilePermissions.S_IWUSR | Mono.Unix.Native.FilePermissions.S_IXUSR | Mono.Unix.Native.FilePermissions.S_IRGRP | Mono.Unix.Native.FilePermissions.S_IROTH);	// chmod 744
