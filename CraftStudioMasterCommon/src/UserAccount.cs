@@ -41,10 +41,7 @@ namespace CraftStudioMasterCommon
 							pictureData = responseStream.ToArray();
 						}
 
-						using( MemoryStream pictureStream = new MemoryStream( pictureData ) )
-						{
-							_callback( pictureData );
-						}
+						_callback( pictureData );
 					}
 					catch
 					{
